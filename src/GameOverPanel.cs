@@ -105,9 +105,14 @@ public class GameOverPanel : MonoBehaviour {
 		inputTimeout = StartCoroutine (InputTimeout ());
 	}
 
-	//! @brief Clear user input
+	//! @brief Clear user input, stop the timer and hide the panel
 	public void Clear() {
 		playAgain = true;
 		exit = false;
+		if (inputTimeout != null) {
+			StopCoroutine (inputTimeout);
+			inputTimeout = null;
+		}
+		gameOverPanel.SetActive (false);
 	}
 }

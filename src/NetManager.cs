@@ -96,6 +96,10 @@ public class NetManager : PunBehaviour {
 				if(rooms != null) {
 					roomInfo.Clear ();
 					foreach(global::RoomInfo room in rooms) {
+						// Full rooms are left out here too, as in OnReceivedRoomListUpdate.
+						if (room.PlayerCount == XANDO_INTERNET_ROOMOPTS.MaxPlayers) {
+							continue;
+						}
 						roomInfo.Add (room.Name);
 					}
 				}
@@ -593,7 +597,7 @@ public class NetManager : PunBehaviour {
 	}
 
 	//! @brief Find games available to join
-	//! @note Full rooms are skipped in NetManager.OnReceivedRoomListUpdate
+	//! @note Full rooms are skipped in NetManager.Rooms and NetManager.OnReceivedRoomListUpdate
 	private class RoomInfo {
 		private List<string> roomNames = new List<string>();
 		public List<string> RoomNames {

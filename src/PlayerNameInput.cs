@@ -37,6 +37,7 @@ public class PlayerNameInput : MonoBehaviour {
             if (id != null && n != null)
             {
                 playerName = n;
+                Hide();
                 playerMatchInput.Show();
             }                        
         }
@@ -109,6 +110,7 @@ public class PlayerNameInput : MonoBehaviour {
 
     public void Show()
     {
+        playerInputPanel.SetActive(true);
         // FB.Init completes asynchronously, so login continues in InitCallback.
         if (!FB.IsInitialized)
         {

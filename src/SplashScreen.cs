@@ -10,14 +10,14 @@ public class SplashScreen : MonoBehaviour {
 
     /// <summary>
     /// Shows the splash, then after two seconds opens the name panel if the network is already
-    /// ready.
+    /// ready and the splash still shows.
     /// </summary>
     private IEnumerator ShowPanel()
     {
         splashPanel.SetActive(true);
         yield return new WaitForSeconds(2);
 
-        if (netReady)
+        if (netReady && splashPanel.activeInHierarchy)
         {
             playerNameInput.Show();
             splashPanel.SetActive(false);
