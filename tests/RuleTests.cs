@@ -172,6 +172,11 @@ public class RuleTests : IDisposable {
 	}
 
 	[Fact]
+	public void Start_OpensTheNamePanelOnceWhenTheServerAnswersBeforeTheSplashEnds() {
+		Assert.DoesNotContain("PlayerNamePanel", Game().Lobby("Ann").Run(3.0f));
+	}
+
+	[Fact]
 	public void Start_WithoutAServerSaysSoAndStaysOnTheSplash() {
 		TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
 		closed.Start();

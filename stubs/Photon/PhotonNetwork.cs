@@ -94,7 +94,8 @@ public static class PhotonNetwork {
 		}
 		new Thread(() => {
 			try {
-				tcp.Connect(server.Split(':')[0], int.Parse(server.Split(':')[1]));
+				string[] address = server.Split(':');
+				tcp.Connect(address[0], int.Parse(address[1]));
 			}
 			catch (Exception e) {
 				Console.WriteLine("Photon: cannot reach the server at " + server + ": " + e.Message);
