@@ -12,9 +12,7 @@ namespace Facebook.Unity {
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
 	public enum HttpMethod {
-		GET,
-		POST,
-		DELETE
+		GET
 	}
 
 	public interface IResult {

@@ -66,10 +66,6 @@ namespace UnityEngine {
 			Vector3 direction = a * ((float)Math.Sin((1.0f - t) * angle) / (s * ma)) + b * ((float)Math.Sin(t * angle) / (s * mb));
 			return direction * (ma + (mb - ma) * t);
 		}
-
-		public override string ToString() {
-			return "(" + x + ", " + y + ", " + z + ")";
-		}
 	}
 
 	public struct Quaternion {

@@ -221,7 +221,6 @@ namespace UnityEngine {
 	public static class Time {
 		//! @brief Scaled seconds since the first frame
 		public static float time { get; internal set; }
-		public static float deltaTime { get; internal set; }
 		public static float timeScale = 1.0f;
 	}
 
@@ -235,8 +234,7 @@ namespace UnityEngine {
 		//! @brief Runs one frame of the given step: wakes new components, then Start, Update and the coroutines
 		public static void Frame(float deltaTime) {
 			frameCount++;
-			Time.deltaTime = deltaTime * Time.timeScale;
-			Time.time += Time.deltaTime;
+			Time.time += deltaTime * Time.timeScale;
 			while (pending.Count > 0) {
 				Component c = pending[0];
 				pending.RemoveAt(0);
