@@ -195,19 +195,22 @@ public class XandOScene {
 		string verb = line.Split(' ')[0];
 		string argument = line.Substring(verb.Length).Trim();
 		MonoBehaviour[] visible = panels.Where(p => p.activeInHierarchy).SelectMany(p => p.GetComponentsInChildren<MonoBehaviour>()).ToArray();
+		InputField field = visible.OfType<InputField>().FirstOrDefault();
+		Button button = visible.OfType<Button>().FirstOrDefault(b => b.gameObject.name == argument);
+		Dropdown dropdown = visible.OfType<Dropdown>().FirstOrDefault();
 		int n;
 		int.TryParse(argument, out n);
-		if (verb == "type" && visible.OfType<InputField>().Any()) {
-			visible.OfType<InputField>().First().text = argument;
+		if (verb == "type" && field != null) {
+			field.text = argument;
 		}
-		else if (verb == "click" && visible.OfType<Button>().Any(b => b.gameObject.name == argument)) {
-			visible.OfType<Button>().First(b => b.gameObject.name == argument).onClick.Invoke();
+		else if (verb == "click" && button != null) {
+			button.onClick.Invoke();
 		}
 		else if (verb == "click") {
 			return argument + " is not a visible button";
 		}
-		else if (verb == "pick" && visible.OfType<Dropdown>().Any(d => n >= 0 && n < d.options.Count)) {
-			visible.OfType<Dropdown>().First().value = n;
+		else if (verb == "pick" && dropdown != null && n >= 0 && n < dropdown.options.Count) {
+			dropdown.value = n;
 		}
 		else if (verb == "touch" && n >= 1 && n <= 9) {
 			Vector3 point = cam.WorldToScreenPoint(board.cells[n - 1].position);
