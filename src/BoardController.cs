@@ -327,13 +327,11 @@ public class BoardController : MonoBehaviour {
 		
 		// Trigger event
 		if(onPlacedX != null) {
-			// The turn only passes to O when an onPlacedX listener is attached; with no listener X
-			// keeps the turn although the piece is placed and turns is spent.
 			onPlacedX(this, cell.name);
-			
-			// O turn
-			nextPlayer = enPlayer.PLAYER_O;
 		}
+		
+		// O turn
+		nextPlayer = enPlayer.PLAYER_O;
 		
 		turns--;
 		
@@ -376,10 +374,10 @@ public class BoardController : MonoBehaviour {
 		// Trigger event
 		if(onPlacedO != null) {
 			onPlacedO(this, cell.name);
-			
-			// X turn
-			nextPlayer = enPlayer.PLAYER_X;
 		}
+		
+		// X turn
+		nextPlayer = enPlayer.PLAYER_X;
 		
 		turns--;
 		

@@ -120,6 +120,7 @@ public class NetManager : PunBehaviour {
 	}
 	//! @brief PUN disconnect
 	private void OnDestroy() {
+		PhotonNetwork.OnEventCall -= GameEventHandler;
 		PhotonNetwork.Disconnect ();
 	}
 	//! @brief Hosts a new game seesion
@@ -203,8 +204,8 @@ public class NetManager : PunBehaviour {
 	//! @brief PUN connect event handler
 	public override void OnConnectedToPhoton() {
 		connectedToPhoton = true;
-		// The handler is added on every connect; with no matching removal, a reconnect adds it
-		// again and events are parsed more than once.
+		// Removed first, so that a reconnect leaves one handler and events are parsed once.
+		PhotonNetwork.OnEventCall -= GameEventHandler;
 		PhotonNetwork.OnEventCall += GameEventHandler;
 		// Trigger event
 		if (onReady != null) {
@@ -214,8 +215,8 @@ public class NetManager : PunBehaviour {
 	//! @brief PUN disconnect event handler
 	public override void OnDisconnectedFromPhoton() {
 		connectedToPhoton = false;
-		// Scores and names are reset only when both players were known and a match was running.
-		if (matchInProgress && playerXName != null && playerOName != null) {
+		// Scores and names are reset when both players were known, during a match or between two.
+		if (playerXName != null && playerOName != null) {
 			isX = false;
 			playerXName = null;
 			playerOName = null;
@@ -258,9 +259,9 @@ public class NetManager : PunBehaviour {
 	//! @brief PUN leave room
 	public override void OnLeftRoom() {
 		base.OnLeftRoom ();
-		// Reset and the end event happen only when both names were set; returning to the lobby
-		// always follows.
-		if (playerXName != null && playerOName != null)
+		// Reset and the end event happen when either name was set, as in Clear; returning to the
+		// lobby always follows.
+		if (playerXName != null || playerOName != null)
 		{
 			isX = false;
 			playerXName = null;

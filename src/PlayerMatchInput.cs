@@ -124,9 +124,9 @@ public class PlayerMatchInput : MonoBehaviour {
     public void Show()
     {
         statusText.text = "Hello " + playerNameInput.playerName;
-        // Halves the current value on every call, and Clear and CancelPlayerO call Show again,
-        // e.g. 1.0 to 0.5 to 0.25, until an announcement or OnDisable sets it back to 1.0.
-        spotLight.intensity = spotLight.intensity / 2.0f;
+        // Half of the full 1.0 that an announcement or OnDisable sets back, however often Clear and
+        // CancelPlayerO call Show again.
+        spotLight.intensity = 0.5f;
         playXButton.gameObject.SetActive( true );
         // O can be chosen only when at least one room is listed.
         playOButton.gameObject.SetActive( roomsList.options.Count > 0 ? true : false );
@@ -142,7 +142,7 @@ public class PlayerMatchInput : MonoBehaviour {
     private void RoomsListed(NetManager netManager)
     {
         roomsList.ClearOptions();
-        List<string> options = netManager.Rooms;
+        List<string> options = new List<string>(netManager.Rooms);
         roomsList.AddOptions(options);
 
         // With no rooms nothing is left to join, so a visible Cancel O leads to CancelJoin.

@@ -61,7 +61,9 @@ public class XandOMatch : MonoBehaviour {
         gameOverPanel.onTimeout -= GameOverPanel_onTimeout;
         gameOverPanel.onExit -= GameOverPanel_onTimeout;
         netManager.onPlayerHost -= NetPlayerHost;
+        netManager.onPlayerHostFailed -= NetPlayerHostFailed;
         netManager.onPlayerJoin -= NetPlayerJoin;
+        netManager.onPlayerJoinFailed -= NetPlayerJoinFailed;
         netManager.onAnnouncePreGame -= NetManager_onAnnouncePreGame;
         netManager.onMatchBegin -= NetMatchBegin;
         netManager.onPlayerXWon -= NetPlayerXWon;

@@ -168,6 +168,5 @@ sealed class Scene : IDisposable {
 		foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) {
 			UnityEngine.Object.Destroy(root.gameObject);
 		}
-		PhotonNetwork.OnEventCall = null;
 	}
 }

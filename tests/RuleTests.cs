@@ -1,5 +1,6 @@
 // The rules that the jobs rest on, run in the start's scene in this process: the board, the scores
-// that a result carries, the game-over countdown, the lobby's buttons and the start's error path.
+// that a result carries, the game-over countdown, a dropped connection, the lobby's buttons and the
+// start's error path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,11 +31,12 @@ public class RuleTests : IDisposable {
 		Thread.Sleep(100);
 	}
 
-	//! @brief A cleared board with its listeners attached, played through its own moves
+	//! @brief A cleared board with no move listeners, played through its own moves
 	private BoardController Board(Scene game, string moves) {
 		game.Run(1.0f);
 		BoardController board = game.scene.board;
 		board.Clear();
+		board.onPlacedX = board.onPlacedO = null;
 		string[] cells = moves.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		for (int i = 0; i < cells.Length; i++) {
 			if (i % 2 == 0) {
@@ -136,6 +138,16 @@ public class RuleTests : IDisposable {
 		Assert.DoesNotContain("PlayerMatchPanel", waiting);
 		game.Raise(Command.PreMatch);
 		game.WaitFor("Ann your turn", "Ann: 1 wins, Bob: 0 wins", "Total matches: 1");
+	}
+
+	[Fact]
+	public void OpponentGone_AConnectionDropBetweenMatchesReturnsToTheLobby() {
+		Scene game = Game().MatchAsX();
+		game.Raise(Command.XWins, "0,0,0,0");
+		game.WaitFor("Game over (10s)");
+		game.Say("click Play again");
+		PhotonNetwork.Disconnect();
+		Assert.DoesNotContain("StatsPanel", game.WaitFor("Hello Ann", "[Play X]"));
 	}
 
 	[Fact]
