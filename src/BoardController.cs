@@ -8,7 +8,7 @@ using System;
 public class BoardController : MonoBehaviour {
 
 	public delegate void BoardEvent(BoardController board);
-	public delegate void BoardEvent2(BoardController board, string cellName);
+	public delegate void BoardCellEvent(BoardController board, string cellName);
 	
 	//! @brief Array of game board cells
 	public Transform[] cells;
@@ -39,13 +39,13 @@ public class BoardController : MonoBehaviour {
 	//! @brief Draw match - no moves left
 	public BoardEvent onMatchEnded;
 	//! @brief X played
-	public BoardEvent2 onPlacedX;
+	public BoardCellEvent onPlacedX;
 	//! @brief O played
-	public BoardEvent2 onPlacedO;
+	public BoardCellEvent onPlacedO;
 	//! @brief X play rejected 
-	public BoardEvent2 onPlaceXNotAllowed;
+	public BoardCellEvent onPlaceXNotAllowed;
 	//! @brief O play rejected 
-	public BoardEvent2 onPlaceONotAllowed;
+	public BoardCellEvent onPlaceONotAllowed;
 	
 
 	//! @brief Players

@@ -41,8 +41,8 @@ public class NetManager : PunBehaviour {
 
 	#region Events
 	public delegate void NetCallback(NetManager netmanager);
-	public delegate void NetCallback1(NetManager netmanager, string s);
-	public delegate void NetCallback2(NetManager netmanager, int scoreX, int scoreO, int scoreDraw, int scoreTotal);
+	public delegate void NetNameCallback(NetManager netmanager, string name);
+	public delegate void NetScoreCallback(NetManager netmanager, int scoreX, int scoreO, int scoreDraw, int scoreTotal);
 
 	//! @brief Networking connection service is ready
 	public event NetCallback onReady;
@@ -51,19 +51,19 @@ public class NetManager : PunBehaviour {
 	//! @brief Match started
 	public event NetCallback onMatchBegin;
 	//! @brief Host announce his X
-	public event NetCallback1 onPlayerHost;
+	public event NetNameCallback onPlayerHost;
 	//! @brief Client announce his O
-	public event NetCallback1 onPlayerJoin;
+	public event NetNameCallback onPlayerJoin;
 	//! @brief Player X turn
-	public event NetCallback1 onPlayerXTurn;
+	public event NetNameCallback onPlayerXTurn;
 	//! @brief Player O turn
-	public event NetCallback1 onPlayerOTurn;
+	public event NetNameCallback onPlayerOTurn;
 	//! @brief X won event
-	public event NetCallback2 onPlayerXWon;
+	public event NetScoreCallback onPlayerXWon;
 	//! @brief O won event
-	public event NetCallback2 onPlayerOWon;
+	public event NetScoreCallback onPlayerOWon;
 	//! @brief Match end
-	public event NetCallback2 onMatchEnd;
+	public event NetScoreCallback onMatchEnd;
 	//! @brief Player hosting failed
 	public event NetCallback onPlayerHostFailed;
 	//! @brief Player joining failed

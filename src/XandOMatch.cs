@@ -5,15 +5,15 @@ using UnityEngine;
 /// the score panel is updated only from network events.
 /// </summary>
 public class XandOMatch : MonoBehaviour {
-    public delegate void MatchCallback (XandOMatch match, string s);
-    public event MatchCallback onPlayerXAnnounced;
-    public event MatchCallback onPlayerOAnnounced;
-    public delegate void MatchCallback2(XandOMatch match);
-    public event MatchCallback2 onMatchStarted;
-    public event MatchCallback2 onMatchEnded;
-    public event MatchCallback2 onPlayerXRejected;
-    public event MatchCallback2 onPlayerORejected;
-    public event MatchCallback2 onGameEnded;
+    public delegate void MatchPlayerCallback (XandOMatch match, string playerName);
+    public event MatchPlayerCallback onPlayerXAnnounced;
+    public event MatchPlayerCallback onPlayerOAnnounced;
+    public delegate void MatchCallback(XandOMatch match);
+    public event MatchCallback onMatchStarted;
+    public event MatchCallback onMatchEnded;
+    public event MatchCallback onPlayerXRejected;
+    public event MatchCallback onPlayerORejected;
+    public event MatchCallback onGameEnded;
     public PlayerMatchInput playerMatchInput;
     public PlayerPreGameInput playerPreGameInput;
     public BoardController board;
