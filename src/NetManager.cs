@@ -37,7 +37,7 @@ public class NetManager : PunBehaviour {
 	//! @brief Players ready
 	private int playersReady;
 	//! @brief Available rooms to join
-	private RoomInfo roomInfo;
+	private RoomList roomList;
 
 	#region Events
 	public delegate void NetCallback(NetManager netmanager);
@@ -91,20 +91,20 @@ public class NetManager : PunBehaviour {
 	public List<string> Rooms {
 		get {
 			// Find rooms
-			if (roomInfo.RoomNames.Count == 0) {
-				global::RoomInfo[] rooms = PhotonNetwork.GetRoomList();
+			if (roomList.RoomNames.Count == 0) {
+				RoomInfo[] rooms = PhotonNetwork.GetRoomList();
 				if(rooms != null) {
-					roomInfo.Clear ();
-					foreach(global::RoomInfo room in rooms) {
+					roomList.Clear ();
+					foreach(RoomInfo room in rooms) {
 						// Full rooms are left out here too, as in OnReceivedRoomListUpdate.
 						if (room.PlayerCount == XANDO_INTERNET_ROOMOPTS.MaxPlayers) {
 							continue;
 						}
-						roomInfo.Add (room.Name);
+						roomList.Add (room.Name);
 					}
 				}
 			}
-			return roomInfo.RoomNames;
+			return roomList.RoomNames;
 		}
 	}
 	#endregion
@@ -112,7 +112,7 @@ public class NetManager : PunBehaviour {
 	//! @brief Setup room options
 	private void Awake() {
 		XANDO_INTERNET_ROOMOPTS = new RoomOptions { MaxPlayers = 2 };
-		roomInfo = new RoomInfo ();
+		roomList = new RoomList ();
 	}
 	//! @brief Connect PUN
 	private void Start() {
@@ -290,7 +290,7 @@ public class NetManager : PunBehaviour {
 	//! @brief PUN join lobby event
 	public override void OnJoinedLobby() {
 		base.OnJoinedLobby ();
-		roomInfo.Clear ();
+		roomList.Clear ();
 		if (onRoomsListed != null) {
 			onRoomsListed(this);
 		}
@@ -308,13 +308,13 @@ public class NetManager : PunBehaviour {
 	}
 	public override void OnReceivedRoomListUpdate() {
 		base.OnReceivedRoomListUpdate ();
-		roomInfo.Clear ();
-		foreach (global::RoomInfo room in PhotonNetwork.GetRoomList()) {
+		roomList.Clear ();
+		foreach (RoomInfo room in PhotonNetwork.GetRoomList()) {
 			// Rooms already holding two players are left out so only joinable games are listed.
 			if (room.PlayerCount == XANDO_INTERNET_ROOMOPTS.MaxPlayers) {
 				continue;
 			}
-			roomInfo.Add(room.Name);
+			roomList.Add(room.Name);
 		}
 		if (onRoomsListed != null) {
 			onRoomsListed (this);
@@ -599,7 +599,7 @@ public class NetManager : PunBehaviour {
 
 	//! @brief Find games available to join
 	//! @note Full rooms are skipped in NetManager.Rooms and NetManager.OnReceivedRoomListUpdate
-	private class RoomInfo {
+	private class RoomList {
 		private List<string> roomNames = new List<string>();
 		public List<string> RoomNames {
 			get { return roomNames;}
