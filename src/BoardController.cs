@@ -322,8 +322,8 @@ public class BoardController : MonoBehaviour {
 		}
 		
 		
-		GameObject o = (GameObject)Instantiate (itemX, itemX.transform.position, itemX.transform.rotation);
-		o.transform.SetParent (cell.transform, false);
+		GameObject piece = Instantiate (itemX, itemX.transform.position, itemX.transform.rotation);
+		piece.transform.SetParent (cell.transform, false);
 		
 		// Trigger event
 		if(onPlacedX != null) {
@@ -368,8 +368,8 @@ public class BoardController : MonoBehaviour {
 			return;
 		}
 		
-		GameObject o = (GameObject)Instantiate (itemO, itemO.transform.position, itemO.transform.rotation);
-		o.transform.SetParent (cell.transform, false);
+		GameObject piece = Instantiate (itemO, itemO.transform.position, itemO.transform.rotation);
+		piece.transform.SetParent (cell.transform, false);
 		
 		// Trigger event
 		if(onPlacedO != null) {

@@ -29,14 +29,14 @@ public class PlayerNameInput : MonoBehaviour {
         if (result != null && string.IsNullOrEmpty(result.Error) && !result.Cancelled && !string.IsNullOrEmpty(result.RawResult))
         {
             string id = null;
-            string n = null;
+            string name = null;
 
             Utilities.TryGetValue(result.ResultDictionary, "id", out id);
-            Utilities.TryGetValue(result.ResultDictionary, "name", out n);
+            Utilities.TryGetValue(result.ResultDictionary, "name", out name);
 
-            if (id != null && n != null)
+            if (id != null && name != null)
             {
-                playerName = n;
+                playerName = name;
                 Hide();
                 playerMatchInput.Show();
             }                        

@@ -15,15 +15,15 @@ namespace UnityEngine {
 		internal bool destroyed;
 
 		//! @brief Clones a GameObject with its children and components, then wakes the clone
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			GameObject clone = ((GameObject)original).Clone(null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
+			GameObject clone = ((GameObject)(Object)original).Clone(null);
 			clone.name = original.name + "(Clone)";
 			clone.transform.position = position;
 			clone.transform.rotation = rotation;
 			foreach (Component c in clone.Tree().SelectMany(g => g.components)) {
 				Engine.Awaken(c);
 			}
-			return clone;
+			return (T)(Object)clone;
 		}
 
 		//! @brief Takes a GameObject and its children out of the scene
