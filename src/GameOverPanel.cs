@@ -46,8 +46,7 @@ public class GameOverPanel : MonoBehaviour {
 	//! @brief Set timer to close panel 
 	private IEnumerator InputTimeout() {
 		int i = 0;
-		int count = TIMEOUT_FRACSECS;
-		while (i<count) {
+		while (i<TIMEOUT_FRACSECS) {
 			if (playAgain || exit) {
 				break;
 			}

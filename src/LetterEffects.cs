@@ -14,12 +14,10 @@ public class LetterEffects : MonoBehaviour {
 	private IEnumerator AnimateExpand() {
 		int i = 0;
 		int len = 9;
-		float flen = len;
 		while(i<len) {
-			float fi = i;
 			// Nine steps of 0.05 s grow the scale from zero to just under full, then the final
 			// assignment snaps it to the original size.
-			transform.localScale = Vector3.Slerp(Vector3.zero, initialScale, fi/flen);
+			transform.localScale = Vector3.Slerp(Vector3.zero, initialScale, (float)i/len);
 			yield return new WaitForSeconds (EXPAND_TIME_DELTA);
 			i++;
 		}

@@ -187,7 +187,6 @@ public class NetManager : PunBehaviour {
 		isX = false;
 		if (!JoinRoom (roomName)) {
 			this.playerOName = null;
-			roomName = null;
 			isX = false;
 			return false;
 		}

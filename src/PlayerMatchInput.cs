@@ -65,7 +65,6 @@ public class PlayerMatchInput : MonoBehaviour {
     /// </summary>
     private void PlayerXRejected(XandOMatch match)
     {
-        int roomsCount = match.netManager.Rooms.Count;
         statusText.text = "Player X taken, please select player O to continue";
         
         playXButton.gameObject.SetActive(true);
@@ -75,7 +74,6 @@ public class PlayerMatchInput : MonoBehaviour {
 
     private void PlayerORejected(XandOMatch match)
     {
-        int roomsCount = match.netManager.Rooms.Count;
         statusText.text = "Player O taken, please select player X to continue";
         
         playOButton.gameObject.SetActive(true);
@@ -129,9 +127,9 @@ public class PlayerMatchInput : MonoBehaviour {
         spotLight.intensity = 0.5f;
         playXButton.gameObject.SetActive( true );
         // O can be chosen only when at least one room is listed.
-        playOButton.gameObject.SetActive( roomsList.options.Count > 0 ? true : false );
+        playOButton.gameObject.SetActive( roomsList.options.Count > 0 );
         cancelXButton.gameObject.SetActive( true );
-        cancelOButton.gameObject.SetActive( roomsList.options.Count > 0 ? true : false );
+        cancelOButton.gameObject.SetActive( roomsList.options.Count > 0 );
         playerMatchPanel.SetActive(true);
     }
 
@@ -142,7 +140,7 @@ public class PlayerMatchInput : MonoBehaviour {
     private void RoomsListed(NetManager netManager)
     {
         roomsList.ClearOptions();
-        List<string> options = new List<string>(netManager.Rooms);
+        List<string> options = netManager.Rooms;
         roomsList.AddOptions(options);
 
         // With no rooms nothing is left to join, so a visible Cancel O leads to CancelJoin.
@@ -227,9 +225,6 @@ public class PlayerMatchInput : MonoBehaviour {
                 cancelXButton.gameObject.SetActive(true);
             }
         }
-
-        options.Clear();
-        options = null;
     }
 
     public void StartAsPlayerX()
@@ -259,8 +254,8 @@ public class PlayerMatchInput : MonoBehaviour {
             //host failed
             playerXName = null;
             playXButton.gameObject.SetActive(true);
-            playOButton.gameObject.SetActive(roomsCount > 0 ? true : false);
-            cancelOButton.gameObject.SetActive(roomsCount > 0 ? true : false);
+            playOButton.gameObject.SetActive(roomsCount > 0);
+            cancelOButton.gameObject.SetActive(roomsCount > 0);
             statusText.text = "Could not start game as Player X";
         }
     }
@@ -296,7 +291,7 @@ public class PlayerMatchInput : MonoBehaviour {
             //join failed
             playerOName = null;
             playXButton.gameObject.SetActive(true);
-            playOButton.gameObject.SetActive(roomsCount > 0 ? true : false);
+            playOButton.gameObject.SetActive(roomsCount > 0);
             cancelXButton.gameObject.SetActive(true);
             statusText.text = "Could not join game as Player O";
         }
